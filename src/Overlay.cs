@@ -461,7 +461,9 @@ namespace GBCouchTest
         }
 
         // label helper for the panel
-        public static Label AddLabel(float x, float y, float w, float h, string text, int size, Color c, bool center)
+        public static Label AddLabel(float x, float y, float w, float h, string text, int size, Color c, bool center = false)
             => CreateLabel(Panel.gameObject, x, y, w, h, text, size, c, center);
+        public static Label AddLabel(float x, float y, float w, float h, string text, int size = 14)
+            => AddLabel(x, y, w, h, text, size, Color.white);
     }
 }

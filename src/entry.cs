@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using UnityEngine;
 
+[assembly: MelonLoader.MelonInfo(typeof(GBCouchTest.GBCouchTestMod), "GBCouchTest", "1.0.0", "GBCouchTest")]
+
 namespace GBCouchTest
 {
     public class GBCouchTestMod : MelonLoader.MelonMod

@@ -138,6 +138,9 @@ namespace GBCouchTest
         {
             Candidate sel = TargetManager.IdentifySelf();
             if (sel == null) return false;
+            // An engage already in place is released first, so the flags recorded below are the
+            // bodies' own and not the ones this freeze forced.
+            if (_engaged) Release();
             // Once a self is found, the lists are cleared before collecting, even if nothing is
             // collected afterwards.
             _rbs.Clear();
