@@ -93,7 +93,7 @@ namespace GBCouchTest.Tests
             string o = Run(session.ToArray());
             Assert.Contains("text \"13 candidates | TAB cycles target\"", o);
             Assert.DoesNotContain("Tree", o.Substring(o.IndexOf("UI built")));
-            Assert.Equal(12, Lines(o, "text \"select\"").Length / 3);
+            Assert.Equal(3 * 12, Lines(o, "text \"select\"").Length);  // three screens of 12 rows
             Assert.Contains("660 407 24 24 image RGBA(1.00, 0.00, 0.00, 1.00)", o);
             Assert.Contains("692 406 330 26 text \"Actor [PlayerID:0, GangID:0]\"", o);
             Assert.Contains("692 436 330 26 text \"Actor [PlayerID:1, GangID:1]\"", o);
@@ -150,7 +150,7 @@ namespace GBCouchTest.Tests
             Assert.Contains("velocity=(14.14, 14.14, 0.00)", target[2]);
             Assert.Contains("velocity=(0.00, 0.00, 0.00)", target[3]);
             Assert.DoesNotContain("mass=5", Lines(o, "Actor [PlayerID:0, GangID:0] active")[0]);
-            Assert.Equal(4, Lines(o, "GBCouch_Rock active=True").Length / 2);
+            Assert.Equal(2 * 4, Lines(o, "GBCouch_Rock active=True").Length);  // four rocks in the last two scenes
             Assert.Contains("velocity=(25.00, 0.00, 0.00)", Lines(o, "GBCouch_Truck")[0]);
             Assert.Contains("color=RGBA(1.00, 0.00, 0.00, 1.00)", Lines(o, "GBCouch_Soul")[0]);
             Assert.Contains("text \"Target: Actor [PlayerID:1, GangID:1]\"", o);
