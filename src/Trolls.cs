@@ -114,7 +114,7 @@ namespace GBCouchTest
             for (int i = 0; i < n; i++)
             {
                 Vector3 at = cur.Go.transform.position + new Vector3((i - (n - 1) / 2f) * 1.5f, 8f, 0f);
-                Spawn("GBCouch_Rock", PrimitiveType.Sphere, at, 0.6f, 20f, new Vector3(0f, -5f, 0f));
+                AddBody(Spawn("GBCouch_Rock", PrimitiveType.Sphere, at, Vector3.one * 0.6f), 20f, new Vector3(0f, -5f, 0f));
             }
             Status = n + " rocks dropped on " + cur.Name;
         }
@@ -125,8 +125,7 @@ namespace GBCouchTest
             Candidate cur = Target();
             if (cur == null) return;
             Vector3 at = cur.Go.transform.position + new Vector3(-15f, 1.5f, 0f);
-            GameObject truck = Spawn("GBCouch_Truck", PrimitiveType.Cube, at, 3f, 2000f, new Vector3(25f, 0f, 0f));
-            truck.transform.localScale = new Vector3(6f, 3f, 3f);
+            AddBody(Spawn("GBCouch_Truck", PrimitiveType.Cube, at, new Vector3(6f, 3f, 3f)), 2000f, new Vector3(25f, 0f, 0f));
             Status = "TRUCK sent at " + cur.Name;
         }
 
@@ -135,10 +134,8 @@ namespace GBCouchTest
         {
             Candidate cur = Target();
             if (cur == null) return;
-            GameObject soul = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            soul.name = "GBCouch_Soul";
-            soul.transform.position = cur.Go.transform.position + new Vector3(0f, 3f, 0f);
-            soul.transform.localScale = Vector3.one * 0.4f;
+            Vector3 at = cur.Go.transform.position + new Vector3(0f, 3f, 0f);
+            GameObject soul = Spawn("GBCouch_Soul", PrimitiveType.Sphere, at, Vector3.one * 0.4f);
             soul.GetComponent<Renderer>().material.color = Color.red;
             Status = "Soul summoned above " + cur.Name;
         }
@@ -146,16 +143,20 @@ namespace GBCouchTest
         /// <summary>
         /// The names start with GBCouch_ and hold none of the Players scan's cues.
         /// </summary>
-        static GameObject Spawn(string name, PrimitiveType shape, Vector3 at, float size, float mass, Vector3 velocity)
+        static GameObject Spawn(string name, PrimitiveType shape, Vector3 at, Vector3 scale)
         {
             GameObject go = GameObject.CreatePrimitive(shape);
             go.name = name;
             go.transform.position = at;
-            go.transform.localScale = Vector3.one * size;
+            go.transform.localScale = scale;
+            return go;
+        }
+
+        static void AddBody(GameObject go, float mass, Vector3 velocity)
+        {
             Rigidbody rb = go.AddComponent<Rigidbody>();
             rb.mass = mass;
             rb.velocity = velocity;
-            return go;
         }
 
         // The current target; with none, Status says so and the caller does nothing.
