@@ -334,9 +334,9 @@ namespace GBCouchTest
         // Never claims ground truth.
         public static Candidate IdentifySelf()
         {
-            // Rescans only when the list is empty. The cues are substring checks, and with no hit
-            // the first candidate after sorting is used.
-            if (Candidates.Count == 0) Rescan();
+            // Rescans when the list is empty or holds a destroyed object. The cues are substring
+            // checks, and with no hit the first candidate after sorting is used.
+            if (Candidates.Count == 0 || Candidates.Exists(c => c.Go == null)) Rescan();
             foreach (Candidate c in Candidates)
             {
                 string low = c.Name.ToLowerInvariant();
