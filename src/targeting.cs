@@ -240,7 +240,7 @@ namespace GBCouchTest
                 GameObject[] all = UnityEngine.Object.FindObjectsOfType<GameObject>();
                 // Counts every matched candidate, so a placeholder colour follows the row's scan
                 // position rather than the number of placeholders so far.
-                int placeho = 0;
+                int placeholderIndex = 0;
                 foreach (GameObject go in all)
                 {
                     if (go == null || !go.activeInHierarchy) continue;
@@ -271,9 +271,9 @@ namespace GBCouchTest
                         c.Color = sampled;
                         c.ColorSampled = true;
                     }
-                    if (!c.ColorSampled) c.Color = ColorUtil.Placeholder(placeho);
+                    if (!c.ColorSampled) c.Color = ColorUtil.Placeholder(placeholderIndex);
                     Candidates.Add(c);
-                    placeho++;
+                    placeholderIndex++;
                 }
             }
             catch (Exception e)
@@ -285,11 +285,11 @@ namespace GBCouchTest
             {
                 // The "Actor [" test here is case-sensitive, while the match above is not. Names
                 // without an id sort as 999, after every real id.
-                int ax = ParseId(a.Name), by = ParseId(b.Name);
-                bool a_c = a.Name.StartsWith("Actor [");
-                bool b_c = b.Name.StartsWith("Actor [");
-                if (a_c != b_c) return a_c ? -1 : 1;
-                return ax.CompareTo(by);
+                int aId = ParseId(a.Name), bId = ParseId(b.Name);
+                bool aIsActor = a.Name.StartsWith("Actor [");
+                bool bIsActor = b.Name.StartsWith("Actor [");
+                if (aIsActor != bIsActor) return aIsActor ? -1 : 1;
+                return aId.CompareTo(bId);
             });
             // Keeps an old selection in range after the list shrinks; an empty list gives -1,
             // meaning no target. The index then points at whichever candidate now sits there.
